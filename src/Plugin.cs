@@ -63,7 +63,7 @@ namespace TameableBears
 
             // Patches must be in place before any bear ticks. The breeding debug patch reads the
             // config bound above.
-            Harmony.CreateAndPatchAll(typeof(Plugin).Assembly);
+            new Harmony(GUID).PatchAll(typeof(Plugin).Assembly);
             // Prefab edits need the game's prefabs loaded, so they wait for Jotunn's callback
             // rather than running in Awake.
             PrefabManager.OnVanillaPrefabsAvailable += MakeBearsTameable;
