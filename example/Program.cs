@@ -7,14 +7,52 @@ using Jotunn.Managers;
 using TameableBears;
 using UnityEngine;
 
-internal static class Program
+public static class Program
 {
-    private static ZNetScene s_scene;
+    public static ZNetScene Scene;
 
     private static void Main()
     {
+        GameObject bear = CreateScene();
+        // the loader adds the plug-in, then the prefabs arrive
+        new GameObject("BepInEx_Manager").AddComponent<Plugin>();
+        PrefabManager.RaiseVanillaPrefabsAvailable();
+
+        Tameable tameable = bear.GetComponent<Tameable>();
+        Procreation proc = bear.GetComponent<Procreation>();
+        Console.WriteLine($"Bjorn: food={bear.GetComponent<MonsterAI>().m_consumeItems.Count} fedDuration={tameable?.m_fedDuration}"
+            + (proc == null ? " no procreation" : $" procreation: interval={proc.m_updateInterval} maxCreatures={proc.m_maxCreatures} totalRange={proc.m_totalCheckRange}"
+            + $" partnerRange={proc.m_partnerCheckRange} chance={proc.m_pregnancyChance} lovePoints={proc.m_requiredLovePoints} pregnancy={proc.m_pregnancyDuration} offspring={proc.m_offspring.name}"));
+
+        // a wild bear, tamed by a player a minute after it spawned
+        List<GameObject> bears = new List<GameObject> { Spawn(bear, false) };
+        Run(60f);
+        bears[0].GetComponent<Tameable>().Tame();
+        // cubs are born tamed, from the bear's own offspring prefab
+        GameObject offspring = proc != null ? proc.m_offspring : bear;
+        for (int i = 0; i < 3; i++) bears.Add(Spawn(offspring, true));
+
+        float growTime = BearBabySizer.GrowTime.Value;
+        Run(1f);
+        PrintScales("at birth", bears);
+        Run(growTime / 2f - 1f);
+        PrintScales("at half GrowTime", bears);
+        Run(growTime / 2f + 60f);
+        PrintScales("grown", bears);
+
+        for (int i = 0; i < bears.Count; i++)
+        {
+            Material[] materials = bears[i].GetComponent<Renderer>().sharedMaterials;
+            Color32[] texels = ((Texture2D)materials[0].mainTexture).GetPixels32();
+            Console.WriteLine($"{Label(i)}: fur {string.Join(" ", texels.Take(2))}  eyes {materials[1].color}");
+        }
+    }
+
+    // the game's part: ZNet, ZNetScene and the "Wolf" and "Bjorn" prefabs registered with it; returns the bear
+    public static GameObject CreateScene()
+    {
         new GameObject("_ZNet").AddComponent<ZNet>();
-        s_scene = new GameObject("_ZNetScene").AddComponent<ZNetScene>();
+        Scene = new GameObject("_ZNetScene").AddComponent<ZNetScene>();
 
         GameObject wolf = Prefab("Wolf");
         MonsterAI wolfAI = wolf.AddComponent<MonsterAI>();
@@ -38,69 +76,35 @@ internal static class Program
         GameObject bear = Prefab("Bjorn");
         bear.AddComponent<MonsterAI>();
         Texture2D fur = new Texture2D(4, 1, TextureFormat.RGBA32, false) { name = "bear_fur" };
-        fur.SetPixels32(new[] { new Color32(60, 40, 25, 255), new Color32(101, 67, 33, 255), new Color32(140, 100, 60, 255), new Color32(180, 140, 90, 255) });
+        fur.SetPixels32(new[] { new Color32(100, 60, 20, 200), new Color32(200, 160, 120, 255), new Color32(70, 45, 25, 255), new Color32(150, 110, 70, 255) });
         bear.AddComponent<Renderer>().sharedMaterials = new[]
         {
             new Material { name = "BearFur", mainTexture = fur },
             new Material { name = "BearEyes", color = new Color(0.9f, 0.6f, 0.1f) }
         };
-
-        // the loader adds the plug-in, then the prefabs arrive
-        new GameObject("BepInEx_Manager").AddComponent<Plugin>();
-        PrefabManager.RaiseVanillaPrefabsAvailable();
-
-        Tameable tameable = bear.GetComponent<Tameable>();
-        Procreation proc = bear.GetComponent<Procreation>();
-        Console.WriteLine($"Bjorn: food={bear.GetComponent<MonsterAI>().m_consumeItems.Count} fedDuration={tameable?.m_fedDuration}"
-            + (proc == null ? " no procreation" : $" procreation: interval={proc.m_updateInterval} maxCreatures={proc.m_maxCreatures} totalRange={proc.m_totalCheckRange}"
-            + $" partnerRange={proc.m_partnerCheckRange} chance={proc.m_pregnancyChance} lovePoints={proc.m_requiredLovePoints} pregnancy={proc.m_pregnancyDuration} offspring={proc.m_offspring.name}"));
-
-        // a wild bear, tamed by a player a minute after it spawned
-        List<GameObject> bears = new List<GameObject> { Spawn(bear) };
-        Run(60f);
-        bears[0].GetComponent<Tameable>().Tame();
-        // cubs are born tamed, from the bear's own offspring prefab
-        GameObject offspring = proc != null ? proc.m_offspring : bear;
-        for (int i = 0; i < 3; i++)
-        {
-            bears.Add(Spawn(offspring));
-            bears[bears.Count - 1].GetComponent<Tameable>().Tame();
-        }
-
-        float growTime = BearBabySizer.GrowTime.Value;
-        Run(1f);
-        PrintScales("at birth", bears);
-        Run(growTime / 2f - 1f);
-        PrintScales("at half GrowTime", bears);
-        Run(growTime / 2f + 60f);
-        PrintScales("grown", bears);
-
-        for (int i = 0; i < bears.Count; i++)
-        {
-            Material[] materials = bears[i].GetComponent<Renderer>().sharedMaterials;
-            Color32[] texels = ((Texture2D)materials[0].mainTexture).GetPixels32();
-            Console.WriteLine($"{Label(i)}: fur {string.Join(" ", texels.Take(2))}  eyes {materials[1].color}");
-        }
+        return bear;
     }
 
-    private static GameObject Prefab(string name)
+    public static GameObject Prefab(string name)
     {
         GameObject prefab = new GameObject(name);
         prefab.SetActive(false);
         prefab.AddComponent<ZNetView>();
-        s_scene.m_prefabs.Add(prefab);
+        Scene.m_prefabs.Add(prefab);
         return prefab;
     }
 
-    private static GameObject Spawn(GameObject prefab)
+    // a birth or a player's taming leaves the creature tamed
+    public static GameObject Spawn(GameObject prefab, bool tamed)
     {
         GameObject spawned = UnityEngine.Object.Instantiate(prefab);
         spawned.SetActive(true);
+        if (tamed) spawned.GetComponent<Tameable>().Tame();
         return spawned;
     }
 
     // one frame a second
-    private static void Run(float seconds)
+    public static void Run(float seconds)
     {
         for (float t = 0f; t < seconds; t += 1f) Time.Step(1f);
     }
