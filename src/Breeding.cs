@@ -26,7 +26,7 @@ namespace TameableBears
         }
     }
 
-    // diagnostic (F: breeding): log why a tamed bear isn't making cubs
+    // diagnostic: log why a tamed bear isn't making cubs
     // gated by the Breeding "DebugLog" config. watch the BepInEx log
     // throttled to once per bear per ~20s so it doesn't spam, and
     // scoped to the bear prefab (TargetPrefabName = "Bjorn" or "Bear")
