@@ -92,23 +92,23 @@ namespace TameableBears
             // k < 1.
             bool growing = ((ZNet.instance.GetTime() - new DateTime(born)).TotalSeconds < growTime);
 
-            int vc = 0;
+            int variantCode = 0;
             // force reset results: forget the stored decision so this pass re-rolls
             if (!(BearColorConfig.ResetColors != null && BearColorConfig.ResetColors.Value))
             {
-                vc = zdo.GetInt(KeyVariant, 0);
+                variantCode = zdo.GetInt(KeyVariant, 0);
                 // out-of-range values are discarded and re-rolled
-                if (vc < 0 || vc > NaturalCode) { Log("stored variant " + vc + " is out of range; discarding and re-rolling."); vc = 0; }
+                if (variantCode < 0 || variantCode > NaturalCode) { Log("stored variant " + variantCode + " is out of range; discarding and re-rolling."); variantCode = 0; }
             }
 
             Variant? assigned = null;
-            if (vc == NaturalCode)
+            if (variantCode == NaturalCode)
             {
                 // already settled as natural on a previous pass; leave the ZDO alone
             }
-            else if (vc > 0)
+            else if (variantCode > 0)
             {
-                assigned = Variants[vc - 1];
+                assigned = Variants[variantCode - 1];
             }
             else
             {
