@@ -76,7 +76,7 @@ namespace TameableBears
             int total = prefab != null ? SpawnSystem.GetNrOfInstances(prefab, pos, __instance.m_totalCheckRange, false, false) : -1;
             int pair = prefab != null ? SpawnSystem.GetNrOfInstances(prefab, pos, __instance.m_partnerCheckRange, false, true) : -1;
 
-            UnityEngine.Debug.Log($"[TameableBears] [Breeding] {prefabName}: owner={nview.IsOwner()} tamed={true} hungry={tameable.IsHungry()} alert={baseAI != null && baseAI.IsAlerted()} love={__instance.GetLovePoints()}/{__instance.m_requiredLovePoints} pregnant={pregnant} due={due} pair={pair} total={total}/{__instance.m_maxCreatures} (tcr={__instance.m_totalCheckRange} pcr={__instance.m_partnerCheckRange})");
+            UnityEngine.Debug.Log($"[TameableBears] [Breeding] {prefabName}: owner={nview.IsOwner()} tamed=True hungry={tameable.IsHungry()} alert={baseAI != null && baseAI.IsAlerted()} love={__instance.GetLovePoints()}/{__instance.m_requiredLovePoints} pregnant={pregnant} due={due} pair={pair} total={total}/{__instance.m_maxCreatures} (tcr={__instance.m_totalCheckRange} pcr={__instance.m_partnerCheckRange})");
         }
     }
 }
